@@ -1,0 +1,45 @@
+// Stand-in for the game Terraria: only what ControllerTerraria reads and writes.
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+
+namespace Terraria
+{
+    public class Player
+    {
+        public int selectedItem;
+        public bool controlUseItem;
+    }
+
+    public class Main : Game
+    {
+        public static Player[] player = { new Player() };
+        public static int myPlayer;
+        public static bool playerInventory;
+        public static bool gameMenu;
+        public static int netMode;
+        public static MouseState mouseState;
+        public static KeyboardState keyState;
+        public static int screenWidth = 800;
+        public static int screenHeight = 600;
+        public static Vector2 screenPosition;
+        public static SpriteFont fontMouseText;
+        public static string cUp = "W";
+        public static string cLeft = "A";
+        public static string cDown = "S";
+        public static string cRight = "D";
+        public static string cJump = "Space";
+        public static string cHeal = "H";
+        public static string cInv = "Escape";
+
+        public Main() {
+            new GraphicsDeviceManager(this) {PreferredBackBufferWidth = screenWidth, PreferredBackBufferHeight = screenHeight};
+        }
+
+        protected override void Update(GameTime gameTime) {
+            mouseState = Mouse.GetState();
+            keyState = Keyboard.GetState();
+            base.Update(gameTime);
+        }
+    }
+}
