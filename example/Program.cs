@@ -1,5 +1,6 @@
 // The launcher's part: composes the extensions by MEF and calls them around the game's own steps.
 // Arguments: the pad's buttons (XNA Buttons names) and sticks (Left=x,y Right=x,y); none attaches no pad.
+// debug: sets isDebug and keeps the window open after the line, so the overlay can be watched.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
@@ -14,8 +15,10 @@ using Terraria;
 
 var sticks = args.Where(a => a.Contains('=')).ToDictionary(a => a.Split('=')[0],
     a => new Vector2(float.Parse(a.Split('=', ',')[1]), float.Parse(a.Split('=', ',')[2])));
+using var game = new Launcher {debug = args.Contains("debug")};
+foreach (var extension in game.Extensions.OfType<ControllerGameExtension>()) extension.isDebug = game.debug;
+args = args.Where(a => a != "debug").ToArray();
 var buttons = args.Where(a => !a.Contains('=')).Select(Enum.Parse<Buttons>).ToArray();
-using var game = new Launcher();
 if (args.Length > 0) {
     VirtualPad.Attach(buttons, sticks.GetValueOrDefault("Left"), sticks.GetValueOrDefault("Right"));
 }
@@ -25,6 +28,8 @@ class Launcher : Main
 {
     [ImportMany]
     public IEnumerable<IGameExtension> Extensions { get; set; }
+
+    public bool debug;
 
     private int updates;
 
@@ -50,7 +55,7 @@ class Launcher : Main
             var mouse = Mouse.GetState();
             Console.WriteLine($"keys={string.Join(",", keyState.GetPressedKeys())} item={player[myPlayer].selectedItem} " +
                 $"use={player[myPlayer].controlUseItem} left={mouseState.LeftButton} right={mouseState.RightButton} mouse={mouse.X},{mouse.Y}");
-            Exit();
+            if (!debug) Exit();
         }
     }
 

@@ -1,4 +1,5 @@
 // Stand-in for the game Terraria: only what ControllerTerraria reads and writes.
+using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -36,10 +37,25 @@ namespace Terraria
             new GraphicsDeviceManager(this) {PreferredBackBufferWidth = screenWidth, PreferredBackBufferHeight = screenHeight};
         }
 
+        // Terraria's font art can't be had: a blank placeholder with a filled block for each printable ASCII character.
+        protected override void LoadContent() {
+            var block = new Rectangle(0, 0, 6, 10);
+            var texture = new Texture2D(GraphicsDevice, block.Width, block.Height);
+            texture.SetData(Enumerable.Repeat(Color.White, block.Width * block.Height).ToArray());
+            var characters = Enumerable.Range(32, 95).Select(c => (char) c).ToList();
+            fontMouseText = new SpriteFont(texture, characters.Select(c => block).ToList(), characters.Select(c => block).ToList(),
+                characters, 12, 1, characters.Select(c => new Vector3(0, block.Width, 0)).ToList(), '?');
+        }
+
         protected override void Update(GameTime gameTime) {
             mouseState = Mouse.GetState();
             keyState = Keyboard.GetState();
             base.Update(gameTime);
+        }
+
+        protected override void Draw(GameTime gameTime) {
+            GraphicsDevice.Clear(Color.Black);
+            base.Draw(gameTime);
         }
     }
 }

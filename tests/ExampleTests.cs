@@ -1,5 +1,7 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
+using System.Threading;
 using Xunit;
 
 // Runs the built example as a user does and reads its line. One class, so the tests run one at a time.
@@ -49,5 +51,25 @@ public class ExampleTests
     [Fact]
     public void NoPadPressesAndUsesNothing() {
         Assert.StartsWith("keys= item=0 use=False left=Released right=Released ", Run(""));
+    }
+
+    // The brightest pixel, 0 to 1, of the overlay's area: 100,300 in the window that Xvfb's screen centres at 112,84.
+    private static double OverlayBrightness(string args) {
+        using var example = Start(args);
+        example.StandardOutput.ReadLine();
+        Thread.Sleep(1000);
+        using var import = Process.Start(new ProcessStartInfo("import", "-window root -crop 200x100+212+384 -format %[fx:maxima] info:") {
+            RedirectStandardOutput = true
+        });
+        var brightness = double.Parse(import.StandardOutput.ReadToEnd(), CultureInfo.InvariantCulture);
+        example.Kill();
+        example.WaitForExit();
+        return brightness;
+    }
+
+    [Fact]
+    public void DebugOverlayShowsThePadReadingsOnlyWithAPad() {
+        Assert.True(OverlayBrightness("debug X") > 0.5);
+        Assert.Equal(0, OverlayBrightness("debug"));
     }
 }
