@@ -1,10 +1,17 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
+using System.Reflection;
 using System.Threading;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using SOLDANIX.Terraria;
+using Terraria;
 using Xunit;
 
-// Runs the built example as a user does and reads its line. One class, so the tests run one at a time.
+// Runs the built example as a user does and reads its line; the last test
+// joins the extension to a game in this process. One class, so the tests run one at a time.
 public class ExampleTests
 {
     private static Process Start(string args) {
@@ -71,5 +78,16 @@ public class ExampleTests
     public void DebugOverlayShowsThePadReadingsOnlyWithAPad() {
         Assert.True(OverlayBrightness("debug X") > 0.5);
         Assert.Equal(0, OverlayBrightness("debug"));
+    }
+
+    [Fact]
+    public void DebugTextIsDroppedEachDrawWithTheOverlayOff() {
+        using var game = new Main();
+        var extension = new ControllerGameExtension();
+        extension.Initialize(game);
+        Keyboard.GetState();
+        extension.Draw(new GameTime());
+        var debugList = typeof (ControllerGameExtension).GetField("debugList", BindingFlags.NonPublic | BindingFlags.Static);
+        Assert.Empty((List<string>) debugList.GetValue(null));
     }
 }

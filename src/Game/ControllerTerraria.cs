@@ -197,10 +197,10 @@ namespace SOLDANIX.Terraria
                         text = debugText;
                         SpriteBatch.DrawString(Main.fontMouseText, text, pos, color);
                     }
-                    debugList.Clear();
                     SpriteBatch.End();
                 }
             }
+            debugList.Clear();
         }
         public void BeforeDraw(GameTime gameTime) {
             if (Main.gameMenu || Main.netMode == 2)
