@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
+using System.Globalization;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -14,7 +15,8 @@ using Stubs;
 using Terraria;
 
 var sticks = args.Where(a => a.Contains('=')).ToDictionary(a => a.Split('=')[0],
-    a => new Vector2(float.Parse(a.Split('=', ',')[1]), float.Parse(a.Split('=', ',')[2])));
+    a => new Vector2(float.Parse(a.Split('=', ',')[1], CultureInfo.InvariantCulture),
+        float.Parse(a.Split('=', ',')[2], CultureInfo.InvariantCulture)));
 using var game = new Launcher {debug = args.Contains("debug")};
 foreach (var extension in game.Extensions.OfType<ControllerGameExtension>()) extension.isDebug = game.debug;
 args = args.Where(a => a != "debug").ToArray();

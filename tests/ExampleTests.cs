@@ -10,18 +10,18 @@ using SOLDANIX.Terraria;
 using Terraria;
 using Xunit;
 
-// Runs the built example as a user does and reads its line; the last test
+// Runs the built example as a user does and reads its line (with the culture given, C by default); the last test
 // joins the extension to a game in this process. One class, so the tests run one at a time.
 public class ExampleTests
 {
-    private static Process Start(string args) {
+    private static Process Start(string args, string culture = "C.UTF-8") {
         return Process.Start(new ProcessStartInfo("dotnet", "Example.dll " + args) {
-            WorkingDirectory = AppContext.BaseDirectory, RedirectStandardOutput = true
+            WorkingDirectory = AppContext.BaseDirectory, RedirectStandardOutput = true, Environment = {["LC_ALL"] = culture}
         });
     }
 
-    private static string Run(string args) {
-        using var example = Start(args);
+    private static string Run(string args, string culture = "C.UTF-8") {
+        using var example = Start(args, culture);
         var line = example.StandardOutput.ReadLine();
         example.WaitForExit();
         return line;
@@ -53,6 +53,7 @@ public class ExampleTests
     [Fact]
     public void LeftTriggerScalesTheAimByTheStickDistance() {
         Assert.EndsWith(" mouse=736,300", Run("LeftTrigger Right=1,0"));
+        Assert.EndsWith(" mouse=507,300", Run("LeftTrigger Right=0.5,0", "de_DE.UTF-8"));
     }
 
     [Fact]
