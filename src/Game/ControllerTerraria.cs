@@ -291,8 +291,7 @@ namespace SOLDANIX.Terraria
         }
 
         private static Keys GetKey(string keyString) {
-            var key = new Keys();
-            Enum.TryParse(keyString, out key);
+            Enum.TryParse(keyString, out Keys key);
             return key;
         }
 
