@@ -174,7 +174,6 @@ namespace SOLDANIX.Terraria
         public void Update(GameTime gameTime) {
         }
 
-        private Vector2 pos = new Vector2();
         public void Draw(GameTime gameTime) {
             if (isDebug) {
                 if (padState.IsConnected)
