@@ -210,7 +210,7 @@ namespace SOLDANIX.Terraria
             {
                 var baseSticks = 8;
                 var stickSize = 360f / baseSticks;
-                var stickThreashold = stickSize / 2;
+                var stickThreshold = stickSize / 2;
 
                 if (padState.ThumbSticks.Left.Y != 0 || padState.ThumbSticks.Left.X != 0)
                 {
@@ -221,7 +221,7 @@ namespace SOLDANIX.Terraria
                 {
                     leftStickDegrees += 360;
                 }
-                leftStickIndex = (int)((leftStickDegrees + stickThreashold) / stickSize);
+                leftStickIndex = (int)((leftStickDegrees + stickThreshold) / stickSize);
 
                 if (padState.ThumbSticks.Right.Y != 0 || padState.ThumbSticks.Right.X != 0)
                 {
@@ -232,7 +232,7 @@ namespace SOLDANIX.Terraria
                 {
                     rightStickDegrees += 360;
                 }
-                rightStickIndex = (int)((rightStickDegrees + stickThreashold) / stickSize);
+                rightStickIndex = (int)((rightStickDegrees + stickThreshold) / stickSize);
 
                 var sx = (int)Math.Floor(Main.screenWidth / 2f);
                 var sy = (int)Math.Floor(Main.screenHeight / 2f);
